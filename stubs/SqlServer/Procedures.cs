@@ -31,7 +31,8 @@ public sealed class Seed
 /// <summary>
 /// The procedures of the global database (the seed's GlobalDatabase) and of every other database,
 /// which stands for a company database. The xml_request of the isp_webservice_ procedures is read
-/// by element name, wherever it stands: user_name, password, new_password and key.
+/// by element name, wherever it stands: user_name, password, new_password and key. The guid and
+/// key that Choice.Lib checks are keys of the sessions that isp_webservice_login opened.
 /// </summary>
 public sealed class Procedures
 {
@@ -40,6 +41,10 @@ public sealed class Procedures
     readonly string serverName;
     readonly Dictionary<string, Action<Call>> global, company;
     readonly Dictionary<string, User> sessions = new();
+    readonly Dictionary<int, string[]> decodeTemplates = new();
+    readonly Dictionary<string, List<string>> ccdDocuments = new(StringComparer.OrdinalIgnoreCase);
+    readonly Dictionary<string, List<object[]>> locationResources = new(StringComparer.OrdinalIgnoreCase);
+    int lastTemplateId;
     public string GlobalDatabase => seed.GlobalDatabase;
 
     /// <summary>
@@ -64,10 +69,20 @@ public sealed class Procedures
             ["isp_webservice_demo"] = Answer,
             ["isp_webservice_login_setup"] = Answer,
             ["isp_webservice_log_error"] = LogError,
+            ["isp_check_guid"] = c => CheckSession(c, "guid", "Guid_Check"),
+            ["isp_check_key"] = c => CheckSession(c, "key", "Key_Check"),
+            ["sp_savedata_emr_decode"] = SaveDecode,
+            ["sp_savedata_emr_decode_copy"] = CopyDecode,
+            ["sp_savedata_emr_decode_delete"] = DeleteDecode,
         };
         company = new(StringComparer.OrdinalIgnoreCase)
         {
             ["isp_webservice_echo"] = Echo,
+            ["isp_check_user_privilege"] = CheckPrivilege,
+            ["isp_savedata_ccd_patient_attach"] = AttachCcd,
+            ["isp_get_ccd_xml"] = GetCcdXml,
+            ["isp_ccd_validate"] = ValidateCcd,
+            ["isp_location_add_resource"] = AddLocationResource,
         };
     }
 
@@ -154,6 +169,99 @@ public sealed class Procedures
             c.Has("company") ? new XElement(Service + "company", c.Text("company")) : null,
             c.Has("service_method") ? new XElement(Service + "service_method", c.Text("service_method")) : null);
         c.Select(["response"], [response.ToString(SaveOptions.DisableFormatting)]);
+    }
+
+    /// <summary>
+    /// Whether the guid or key names an open session: the check ("Y" or "N"), the session's server
+    /// and company database, and its user.
+    /// </summary>
+    void CheckSession(Call c, string parameter, string check)
+    {
+        var user = sessions.GetValueOrDefault(c.Text(parameter) ?? "");
+        c.Select([check, "Sql_Server_Name", "Database_Name", "Users_Id"],
+            user == null ? ["N", null, null, null] : ["Y", serverName, user.Company, user.UserId]);
+    }
+
+    /// <summary>
+    /// "Y" when the user of this company database holds the privilege on the screen, else "N".
+    /// </summary>
+    void CheckPrivilege(Call c)
+    {
+        var user = seed.Users.FirstOrDefault(u => u.UserId == c.Text("user_id") && c.Database.Equals(u.Company, StringComparison.OrdinalIgnoreCase));
+        var held = user?.Privileges.GetValueOrDefault(c.Text("screen_name") ?? "")?.Contains(c.Text("privilege")) ?? false;
+        c.Select(["Privilege_Check"], [held ? "Y" : "N"]);
+    }
+
+    /// <summary>
+    /// A new template when the id is empty, else over the template that it names.
+    /// </summary>
+    void SaveDecode(Call c)
+    {
+        var id = string.IsNullOrEmpty(c.Text("decode_template_id")) ? ++lastTemplateId : Template(c, "decode_template_id");
+        decodeTemplates[id] = [c.Text("decode_template_name"), c.Text("decode_data"), c.Text("patserved"), c.Text("patcomp"), c.Text("user_id")];
+        c.Select(["DecodeTemplateId"], [id]);
+    }
+
+    void CopyDecode(Call c)
+    {
+        var copy = ++lastTemplateId;
+        decodeTemplates[copy] = decodeTemplates[Template(c, "TemplateId")][..3].Concat([c.Text("Company"), c.Text("UserId")]).ToArray();
+        c.Select(["DecodeTemplateId"], [copy]);
+    }
+
+    void DeleteDecode(Call c)
+    {
+        var id = Template(c, "TemplateId");
+        decodeTemplates.Remove(id);
+        c.Select(["DecodeTemplateId"], [id]);
+    }
+
+    int Template(Call c, string parameter) =>
+        int.TryParse(c.Text(parameter), out var id) && decodeTemplates.ContainsKey(id) ? id : throw Raise($"Decode template {c.Text(parameter)} does not exist.");
+
+    static List<T> Of<T>(Dictionary<string, List<T>> table, Call c) =>
+        table.TryGetValue(c.Database, out var rows) ? rows : table[c.Database] = new();
+
+    /// <summary>
+    /// Keeps the patient's document; its id is the new document's.
+    /// </summary>
+    void AttachCcd(Call c)
+    {
+        var documents = Of(ccdDocuments, c);
+        documents.Add(c.Text("xml_text"));
+        c.Select(["ccd_id"], [documents.Count.ToString()]);
+    }
+
+    /// <summary>
+    /// The document in rows of 2033 characters, as FOR XML gives it.
+    /// </summary>
+    void GetCcdXml(Call c)
+    {
+        var documents = Of(ccdDocuments, c);
+        var xml = int.TryParse(c.Text("ccd_id"), out var id) && id > 0 && id <= documents.Count ? documents[id - 1] : "";
+        c.Select(["XML_F52E2B61-18A1-11d1-B105-00805F49916B"], xml.Chunk(2033).Select(chunk => new object[] { new string(chunk) }).ToArray());
+    }
+
+    /// <summary>
+    /// Whether the XML is well formed, as {error_number, error_message}.
+    /// </summary>
+    void ValidateCcd(Call c)
+    {
+        var (number, message) = (0, "");
+        try { XDocument.Parse(c.Text("xml_text") ?? ""); }
+        catch (System.Xml.XmlException e) { (number, message) = (1, e.Message.Replace("\\", "\\\\").Replace("'", "\\'")); }
+        c.Select(["result"], [$"{{error_number:'{number}', error_message:'{message}'}}"]);
+    }
+
+    /// <summary>
+    /// A row per resource of the comma list, for the location, date and times.
+    /// </summary>
+    void AddLocationResource(Call c)
+    {
+        var resources = (c.Text("resource_csv_list") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+        Of(locationResources, c).AddRange(resources.Select(r => new object[]
+            { (int)c["location_eid"], r, (DateTime)c["schedule_date"], (TimeSpan)c["start_time"], (TimeSpan)c["end_time"] }));
+        c.Count(resources.Count);
     }
 }
 

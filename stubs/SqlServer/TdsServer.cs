@@ -161,9 +161,10 @@ sealed class Connection(TcpClient client, TdsServer server)
             server.Procedures.Run(database, procedure, parameters, answer);
             return answer.ReturnStatus(0).Done(0xFE, 0, 0, 0).ToArray();
         }
-        catch (SqlError e)
+        catch (Exception e)
         {
-            return new Tokens(server.Address).Error(e.Number, e.State, 16, e.Message, e.Number == 2812 ? "" : procedure)
+            var error = e as SqlError ?? new SqlError(50000, e.Message);
+            return new Tokens(server.Address).Error(error.Number, error.State, 16, error.Message, error.Number == 2812 ? "" : procedure)
                 .Done(0xFE, 0x02, 0, 0).ToArray();
         }
     }

@@ -1,8 +1,6 @@
 using Choice.Lib.Exceptions;
-using Choice.Lib.Extensions;
 using Choice.Lib.Models;
 using pelviTor.Base;
-using pelviTor.Base.Interfaces;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using System;

@@ -1,4 +1,3 @@
-using Choice.Lib.Extensions;
 using Choice.Lib.Models;
 using pelviTor.Base;
 using Microsoft.Extensions.Logging;
@@ -14,14 +13,14 @@ using Choice.Lib.Exceptions;
 
 namespace Choice.Lib.Managers {
     public class LocationManager : ILocationManager {
-        private readonly ILogger<ScreenDefaultsManager> _logger;
+        private readonly ILogger<LocationManager> _logger;
         private readonly AppConfiguration _choiceConfiguration;
         private readonly IDbConnectionFactory _dbConnectionFactory;
 
         public string AddResourceWebServiceMethod => "Location.AddResource";
 
         public LocationManager(
-            ILogger<ScreenDefaultsManager> logger,
+            ILogger<LocationManager> logger,
             IDbConnectionFactory dbConnectionFactory,
             AppConfiguration choiceConfiguration) {
             _logger = logger ?? throw new ArgumentNullException(nameof(logger));

@@ -1,0 +1,9 @@
+namespace Choice.Lib.Models
+{
+    public class DrFirstEnumClasses
+    {
+        public enum DrFirstEnumQueueStatus
+        {
+        }
+    }
+}

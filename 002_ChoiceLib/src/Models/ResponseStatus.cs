@@ -1,0 +1,6 @@
+namespace Choice.Lib.Models {
+    public enum ResponseStatus {
+        Ok,
+        Exception
+    }
+}

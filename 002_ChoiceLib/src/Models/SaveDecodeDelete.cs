@@ -1,0 +1,5 @@
+namespace Choice.Lib.Models {
+    public class SaveDecodeDelete {
+        public int? DecodeTemplateId { get; set; }
+    }
+}

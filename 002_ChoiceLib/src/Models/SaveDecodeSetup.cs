@@ -1,0 +1,5 @@
+namespace Choice.Lib.Models {
+    public class SaveDecodeSetup {
+        public int? DecodeTemplateId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Choice.Lib.Models
+{
+    public class TpsGetSenderItem
+    {
+    }
+}
