@@ -18,14 +18,14 @@ namespace Choice.AppCenter.Models {
 		bool isVerified) {
 
 		/// <summary>
-		/// usage_DigitalSignature is null when there is no "Key Usage" extension. SingleOrDefault
-		/// throws if more than one extension matches.
+		/// usage_DigitalSignature is null when there is no key-usage extension (OID 2.5.29.15).
+		/// SingleOrDefault throws if more than one extension matches.
 		/// </summary>
 		public static CertificateData Map(X509Certificate2 cert) => new CertificateData(
 			subjectCommonName: cert.GetNameInfo( X509NameType.SimpleName, false ) ,
 			rfc822Name: cert.GetNameInfo( X509NameType.UpnName, false ) ,
 			usage_DigitalSignature: ( cert.Extensions.Cast<X509Extension>()
-				.SingleOrDefault( ext => $"Key Usage" == ext.Oid?.FriendlyName ) as X509KeyUsageExtension )
+				.SingleOrDefault( ext => $"2.5.29.15" == ext.Oid?.Value ) as X509KeyUsageExtension )
 				?.KeyUsages.HasFlag( X509KeyUsageFlags.DigitalSignature ) ,
 			issuer: IssuerNameRecord.Parse( cert ) ,
 			notBefore: cert.NotBefore ,

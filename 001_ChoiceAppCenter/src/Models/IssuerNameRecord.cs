@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -9,16 +10,20 @@ namespace Choice.AppCenter.Models {
 		string CountryCode ) {
 
 		/// <summary>
-		/// Each field is formatted from the whole raw issuer name. Passing false to Format gives
-		/// single-line text.
+		/// Each field is the value of its own attribute (CN, O, OU, C) in the issuer name, or null
+		/// when the name has none.
 		/// </summary>
 		public static IssuerNameRecord Parse(X509Certificate2 cert) => 
 			new IssuerNameRecord( 
-					 CommonName: new AsnEncodedData( $"CN" , cert.IssuerName.RawData ).Format( false ) ,
-					 Organization: new AsnEncodedData( $"O" , cert.IssuerName.RawData ).Format( false ) ,
-					 OrganizationUnit: new AsnEncodedData( $"OU" , cert.IssuerName.RawData ).Format( false ) ,
-					 CountryCode: new AsnEncodedData( $"C" , cert.IssuerName.RawData ).Format( false )
+					 CommonName: Field( cert , $"2.5.4.3" ) ,
+					 Organization: Field( cert , $"2.5.4.10" ) ,
+					 OrganizationUnit: Field( cert , $"2.5.4.11" ) ,
+					 CountryCode: Field( cert , $"2.5.4.6" )
 			);
+
+		static string Field(X509Certificate2 cert, string oid) =>
+			cert.IssuerName.EnumerateRelativeDistinguishedNames()
+				.FirstOrDefault( rdn => rdn.GetSingleElementType().Value == oid )?.GetSingleElementValue();
 
 	}
 }
