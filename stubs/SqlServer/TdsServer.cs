@@ -48,7 +48,7 @@ public sealed class TdsServer : IDisposable
 /// </summary>
 sealed class Connection(TcpClient client, TdsServer server)
 {
-    const byte SqlBatch = 0x01, Rpc = 0x03, TabularResult = 0x04, Attention = 0x06, Login7 = 0x10, PreLogin = 0x12;
+    const byte Rpc = 0x03, TabularResult = 0x04, Attention = 0x06, Login7 = 0x10, PreLogin = 0x12;
     readonly NetworkStream stream = client.GetStream();
     int packetSize = 4096;
     byte packetId;

@@ -4,10 +4,7 @@ namespace System.Windows.Forms
 {
     public enum ToolTipIcon
     {
-        None,
-        Info,
-        Warning,
-        Error
+        Info
     }
 
     public sealed class NotifyIcon : IDisposable
