@@ -60,7 +60,7 @@ namespace BackEnd.Tests
         public async Task Ccd_AttachGetAndValidate()
         {
             var guid = ("guid", await Login("alice", "alice-pw"));
-            var xml = "<ClinicalDocument><title>Visit \"A\"</title>" + new string('x', 3000) + "</ClinicalDocument>";
+            var xml = "<ClinicalDocument><title>Visit \"A\"</title>" + new string('x', 5000) + "</ClinicalDocument>";
             var parts = xml.Chunk(1200).Select((part, i) => ($"txtXML{i}", new string(part))).ToArray();
 
             var ccdId = await Post<ICOMCcdManager, string>(m => m.PatientAttach(),
