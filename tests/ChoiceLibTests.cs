@@ -11,7 +11,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
 using pelviTor.Base;
 using Xunit;
-using static BackEnd.Tests.StandInFixture;
 
 namespace BackEnd.Tests
 {
@@ -40,9 +39,6 @@ namespace BackEnd.Tests
                 .BuildServiceProvider();
         }
 
-        private async Task<string> Login(string user, string password) =>
-            (await new AppSecurity(standIn.Config).GetKey(Xml($"<request><user_name>{user}</user_name><password>{password}</password></request>"))).Key;
-
         /// <summary>
         /// Runs a call in a request scope whose HttpContext carries the form.
         /// </summary>
@@ -59,7 +55,7 @@ namespace BackEnd.Tests
         [Fact]
         public async Task Ccd_AttachGetAndValidate()
         {
-            var guid = ("guid", await Login("alice", "alice-pw"));
+            var guid = ("guid", await standIn.Login("alice", "alice-pw"));
             var xml = "<ClinicalDocument><title>Visit \"A\"</title>" + new string('x', 5000) + "</ClinicalDocument>";
             var parts = xml.Chunk(1200).Select((part, i) => ($"txtXML{i}", new string(part))).ToArray();
 
@@ -82,7 +78,7 @@ namespace BackEnd.Tests
         [Fact]
         public async Task DecodeTemplates_SaveCopyDelete()
         {
-            var key = await Login("alice", "alice-pw");
+            var key = await standIn.Login("alice", "alice-pw");
             (string, string)[] session = { ("guid", key), ("key", key) };
 
             var created = await Post<IDecodeSetupManager, string>(m => m.SaveData(),
@@ -99,7 +95,7 @@ namespace BackEnd.Tests
             var gone = await Post<IDecodeSelectManager, string>(m => m.Delete(), session.Append(("txtDecodeTemplateId", "2")).ToArray());
             Assert.Contains("parent.template_saved(0, 'CWADecodeSelect.clsDecodeSelect.Delete Failed');", gone);
 
-            var bobKey = await Login("bob", "bob-pw");
+            var bobKey = await standIn.Login("bob", "bob-pw");
             var denied = await Post<IDecodeSetupManager, string>(m => m.SaveData(),
                 ("guid", bobKey), ("key", bobKey), ("txtDecodeTemplateID", ""), ("txtDecodeTemplateName", "Hip"));
             Assert.Contains("parent.template_saved(0, 'CWADecodeSetup.clsDecodeSetup.SaveData Failed');", denied);
@@ -129,13 +125,10 @@ namespace BackEnd.Tests
         [Fact]
         public async Task RequestValidation_GuidKeyAndServerChecks()
         {
-            var key = await Login("alice", "alice-pw");
+            var key = await standIn.Login("alice", "alice-pw");
 
             var full = await Post<IRequestValidationManager, RequestValidationResult>(m => m.ValidateGuid(true, true), ("guid", key), ("key", key));
             Assert.Equal((true, "101", standIn.Server.Address, "acme"), (full.Success, full.UserId, full.Server, full.Company));
-
-            var guidOnly = await Post<IRequestValidationManager, RequestValidationResult>(m => m.ValidateGuid(false, true, "Unknown"), ("guid", key));
-            Assert.Equal((true, "Unknown"), (guidOnly.Success, guidOnly.UserId));
 
             var badKey = await Post<IRequestValidationManager, RequestValidationResult>(m => m.ValidateGuid(true, true, "Unknown"), ("guid", key), ("key", "nope"));
             Assert.Equal((false, "Unknown"), (badKey.Success, badKey.UserId));

@@ -19,16 +19,13 @@ namespace BackEnd.Tests
             common = new AppCommon(standIn.Config, new AppError(standIn.Config), security);
         }
 
-        private async Task<string> Login(string user, string password) =>
-            (await security.GetKey(Xml($"<request><user_name>{user}</user_name><password>{password}</password></request>"))).Key;
-
         private static string Text(XmlDocument doc, string element) =>
             doc.GetElementsByTagName(element) is { Count: > 0 } found ? found[0].InnerText : null;
 
         [Fact]
         public async Task AppSecurity_KeyValidatesUntilLogout()
         {
-            var key = Xml($"<request><key>{await Login("alice", "alice-pw")}</key></request>");
+            var key = Xml($"<request><key>{await standIn.Login("alice", "alice-pw")}</key></request>");
 
             var valid = await security.Validate(key, "Patient", "Get", "");
             Assert.True(valid.Success);
@@ -51,14 +48,14 @@ namespace BackEnd.Tests
             Assert.Contains("wrong user name or password", wrong.ErrorMessage);
 
             await security.ResetPassword(Xml("<request><user_name>bob</user_name><new_password>bob-new</new_password></request>"));
-            Assert.NotNull(await Login("bob", "bob-new"));
-            Assert.Null(await Login("bob", "bob-pw"));
+            Assert.NotNull(await standIn.Login("bob", "bob-new"));
+            Assert.Null(await standIn.Login("bob", "bob-pw"));
         }
 
         [Fact]
         public async Task AppCommon_RunsProcedureInCompanyDatabase()
         {
-            var request = Xml($"<patient_get><key>{await Login("alice", "alice-pw")}</key></patient_get>");
+            var request = Xml($"<patient_get><key>{await standIn.Login("alice", "alice-pw")}</key></patient_get>");
 
             var plain = await common.Execute(request, "Patient", "Get", "isp_webservice_echo", "2000", "");
             Assert.Equal(("acme", "101", "1.0", "patient_get"), (Text(plain, "database"), Text(plain, "user_id"), Text(plain, "version"), Text(plain, "request")));
@@ -85,7 +82,7 @@ namespace BackEnd.Tests
             Assert.Equal("1001", Text(invalid, "code"));
             Assert.Contains("unknown", Text(invalid, "description"));
 
-            var request = Xml($"<patient_get><key>{await Login("alice", "alice-pw")}</key></patient_get>");
+            var request = Xml($"<patient_get><key>{await standIn.Login("alice", "alice-pw")}</key></patient_get>");
             var unknown = await common.Execute(request, "Patient", "Get", "isp_no_such_procedure", "2000", "");
             Assert.Equal("2000", Text(unknown, "code"));
             Assert.Contains("Could not find stored procedure 'isp_no_such_procedure'", Text(unknown, "description"));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using System.Xml;
 using pelviTor.Base;
 using SqlServerStandIn;
@@ -20,6 +21,12 @@ namespace BackEnd.Tests
             OfficePWD = "office-pw",
             ValidServers = new[] { Server.Address },
         };
+
+        /// <summary>
+        /// The key of a new session for the user, or null when the login fails.
+        /// </summary>
+        public async Task<string> Login(string user, string password) =>
+            (await new AppSecurity(Config).GetKey(Xml($"<request><user_name>{user}</user_name><password>{password}</password></request>"))).Key;
 
         public static XmlDocument Xml(string xml)
         {

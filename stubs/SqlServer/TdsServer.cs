@@ -71,7 +71,7 @@ sealed class Connection(TcpClient client, TdsServer server)
                         _ => new Tokens(server.Address).Error(40000, 1, 16, "The stand-in runs stored procedures only.", "")
                             .Done(0xFD, 0x02, 0, 0).ToArray(),
                     });
-                    if (type == Login7) packetSize = Math.Clamp(BitConverter.ToInt32(payload, 8), 512, 32767);
+                    if (type == Login7) packetSize = PacketSize(payload);
                 }
             }
             catch (IOException) { }
@@ -139,17 +139,21 @@ sealed class Connection(TcpClient client, TdsServer server)
     /// </summary>
     byte[] Login(byte[] login)
     {
-        var requested = Math.Clamp(BitConverter.ToInt32(login, 8), 512, 32767);
         var name = Encoding.Unicode.GetString(login, BitConverter.ToUInt16(login, 68), BitConverter.ToUInt16(login, 70) * 2);
         if (name != "") database = name;
         return new Tokens(server.Address)
             .EnvChange(1, database, "master")
             .EnvChange(7, Tokens.Collation)
             .LoginAck()
-            .EnvChange(4, requested.ToString(), "4096")
+            .EnvChange(4, PacketSize(login).ToString(), "4096")
             .Done(0xFD, 0, 0, 0)
             .ToArray();
     }
+
+    /// <summary>
+    /// The packet size that the login asks for, within what TDS allows.
+    /// </summary>
+    static int PacketSize(byte[] login) => Math.Clamp(BitConverter.ToInt32(login, 8), 512, 32767);
 
     byte[] Run(byte[] request)
     {
