@@ -8,6 +8,7 @@ using Choice.Lib.Managers;
 using Choice.Lib.Models;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Testing;
 using Microsoft.Extensions.Primitives;
 using pelviTor.Base;
 using Xunit;
@@ -26,7 +27,7 @@ namespace BackEnd.Tests
         {
             this.standIn = standIn;
             host = new ServiceCollection()
-                .AddLogging()
+                .AddFakeLogging()
                 .AddHttpContextAccessor()
                 .AddSingleton(standIn.Config)
                 .AddSingleton<IDbConnectionFactory, DbConnectionFactory>()
@@ -73,6 +74,13 @@ namespace BackEnd.Tests
 
             var noGuid = await Post<ICOMCcdManager, string>(m => m.PatientAttach(), ("guid", "not-a-session"));
             Assert.Contains("parent.com_error(-1, 'GUID Validation Failed', '', '', 'Unknown'", noGuid);
+            Assert.Contains("message GUID Validation Failed, location ccd.asp", host.GetFakeLogCollector().LatestRecord.Message);
+
+            // hq's company is the global database, which holds no company procedures.
+            var hq = ("guid", await standIn.Login("hq", "hq-pw"));
+            const string notFound = @"Could not find stored procedure \u0027isp_check_user_privilege\u0027.";
+            Assert.Contains($"parent.com_error(-1, '{notFound}', '', 'cw_global', 'Unknown'", await Post<ICOMCcdManager, string>(m => m.GetXml(), hq));
+            Assert.Contains($"error_message:'{notFound}'", await Post<ICOMCcdManager, string>(m => m.ValidateXml(), hq));
         }
 
         [Fact]
@@ -96,9 +104,14 @@ namespace BackEnd.Tests
             Assert.Contains("parent.template_saved(0, 'CWADecodeSelect.clsDecodeSelect.Delete Failed');", gone);
 
             var bobKey = await standIn.Login("bob", "bob-pw");
+            (string, string)[] readOnly = { ("guid", bobKey), ("key", bobKey) };
             var denied = await Post<IDecodeSetupManager, string>(m => m.SaveData(),
-                ("guid", bobKey), ("key", bobKey), ("txtDecodeTemplateID", ""), ("txtDecodeTemplateName", "Hip"));
+                readOnly.Concat(new[] { ("txtDecodeTemplateID", ""), ("txtDecodeTemplateName", "Hip") }).ToArray());
             Assert.Contains("parent.template_saved(0, 'CWADecodeSetup.clsDecodeSetup.SaveData Failed');", denied);
+            var notCopied = await Post<IDecodeSelectManager, string>(m => m.Copy(), readOnly.Append(("txtDecodeTemplateId", "1")).ToArray());
+            Assert.Contains("parent.template_saved(0, 'CWADecodeSelect.clsDecodeSelect.Copy Failed');", notCopied);
+            var notDeleted = await Post<IDecodeSelectManager, string>(m => m.Delete(), readOnly.Append(("txtDecodeTemplateId", "1")).ToArray());
+            Assert.Contains("parent.template_saved(0, 'CWADecodeSelect.clsDecodeSelect.Delete Failed');", notDeleted);
         }
 
         [Fact]
@@ -144,11 +157,11 @@ namespace BackEnd.Tests
         public async Task UserPrivileges_ReadAndWrite()
         {
             var privileges = new UserPrivilegeManager(standIn.Config);
-            var alice = new RequestValidationResult { UserId = "101", Server = standIn.Server.Address, Company = "acme" };
+            var bob = new RequestValidationResult { UserId = "102", Server = standIn.Server.Address, Company = "acme" };
 
-            await privileges.ValidateReadAccess("EMRDecodeSelect.asp", alice);
-            await Assert.ThrowsAsync<PrivilegeDeniedException>(() => privileges.ValidateWriteAccess("EMRDecodeSelect.asp", alice));
-            await Assert.ThrowsAsync<PrivilegeDeniedException>(() => privileges.ValidateReadAccess("EMRDecodeSelect.asp", new RequestValidationResult { UserId = "102", Server = standIn.Server.Address, Company = "acme" }));
+            await privileges.ValidateReadAccess("EMRDecodeSelect.asp", bob);
+            await Assert.ThrowsAsync<PrivilegeDeniedException>(() => privileges.ValidateWriteAccess("EMRDecodeSelect.asp", bob));
+            await Assert.ThrowsAsync<PrivilegeDeniedException>(() => privileges.ValidateReadAccess("ccd.asp", bob));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using System.Text.Encodings.Web;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
@@ -63,9 +64,9 @@ namespace Choice.Lib.Managers
             sql_message = sql_message.Replace(",", ",<br>");
             err_message = err_message.Replace("\"", "");
 
-            this.logger.LogError("Error logged from BuildError.", err_type, err_number, err_message, err_location, sql_message, company, user_id,  Environment.MachineName);
+            this.logger.LogError("Error logged from BuildError. Type {ErrType}, number {ErrNumber}, message {ErrMessage}, location {ErrLocation}, SQL message {SqlMessage}, company {Company}, user {UserId}, machine {MachineName}.", err_type, err_number, err_message, err_location, sql_message, company, user_id,  Environment.MachineName);
 
-            return "com_error(-1, '" + err_message + "', '', '" + company + "', '" + user_id + "', '" + DateTime.Now.ToString() + "', '', '')";
+            return "com_error(-1, '" + JavaScriptEncoder.Default.Encode(err_message) + "', '', '" + JavaScriptEncoder.Default.Encode(company ?? string.Empty) + "', '" + JavaScriptEncoder.Default.Encode(user_id ?? string.Empty) + "', '" + DateTime.Now.ToString() + "', '', '')";
         }
 
         protected string HandleError(int err_type, long err_number, string err_message, string err_location, string sql_message, string company, string user_id)

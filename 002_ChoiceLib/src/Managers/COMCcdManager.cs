@@ -140,7 +140,7 @@ namespace Choice.Lib.Managers
 
         internal static string rc(int errorNo, string errorDesc)
         {
-            string jsonError = string.Format("{{error_number:'{0}', error_message:'{1}'}}", errorNo, errorDesc);
+            string jsonError = string.Format("{{error_number:'{0}', error_message:'{1}'}}", errorNo, JavaScriptEncoder.Default.Encode(errorDesc));
             return string.Join(Environment.NewLine, "<script>", "parent.fnProcessingEnd();", "parent.load_validation_json(" + jsonError + ");", "</script>");
         }
     }

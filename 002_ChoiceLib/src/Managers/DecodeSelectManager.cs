@@ -53,7 +53,7 @@ namespace Choice.Lib.Managers
             try
             {
                 string templateId = GetRequestValue(httpContextAccessor.HttpContext.Request, "txtDecodeTemplateId");
-                await userPrivilegeManager.Validate(SCREEN_NAME, UserPrivilegeManager.READ, validationResult.UserId, validationResult.Server, validationResult.Company);
+                await userPrivilegeManager.Validate(SCREEN_NAME, UserPrivilegeManager.WRITE, validationResult.UserId, validationResult.Server, validationResult.Company);
 
                 using SqlConnection cn = new SqlConnection(choiceConfiguration.GlobalConnectionString);
                 var data = await cn.QuerySingleAsync<SaveDecodeCopy>(
@@ -95,7 +95,7 @@ namespace Choice.Lib.Managers
             try
             {
                 string templateId = GetRequestValue(httpContextAccessor.HttpContext.Request, "txtDecodeTemplateId");
-                await userPrivilegeManager.Validate(SCREEN_NAME, UserPrivilegeManager.READ, validationResult.UserId, validationResult.Server, validationResult.Company);
+                await userPrivilegeManager.Validate(SCREEN_NAME, UserPrivilegeManager.WRITE, validationResult.UserId, validationResult.Server, validationResult.Company);
 
                 using SqlConnection cn = new SqlConnection(choiceConfiguration.GlobalConnectionString);
                 var data = await cn.QuerySingleAsync<SaveDecodeDelete>(

@@ -65,7 +65,7 @@ namespace Choice.Lib.Managers {
                 // as a database error.
                 await this.userPrivilegeManager.Validate(
                     SCREEN_NAME, 
-                    UserPrivilegeManager.READ, 
+                    UserPrivilegeManager.WRITE, 
                     validationResult.UserId, 
                     validationResult.Server, 
                     validationResult.Company);
