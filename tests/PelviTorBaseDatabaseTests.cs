@@ -93,14 +93,14 @@ namespace BackEnd.Tests
         [Fact]
         public async Task AppError_LogsOrAnswersWithoutLogId()
         {
-            var logged = Xml(await new AppError(standIn.Config).LogError("3000", "disk full", "Patient.Save", "101", "<r/>"));
+            var logged = Xml(await new AppError(standIn.Config).LogError("3000", "disk full: free < 1 GB & falling", "Patient.Save", "101", "<r/>"));
             Assert.Equal(standIn.Server.Procedures.ErrorLog.Count.ToString(), Text(logged, "log_id"));
-            Assert.Equal("disk full", Text(logged, "description"));
+            Assert.Equal("disk full: free < 1 GB & falling", Text(logged, "description"));
 
             var unreachable = new AppConfiguration { GlobalConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=cw_global;Connect Timeout=1" };
-            var unlogged = Xml(await new AppError(unreachable).LogError("3000", "disk full", "Patient.Save", "101", "<r/>"));
+            var unlogged = Xml(await new AppError(unreachable).LogError("3000", "disk full: free < 1 GB & falling", "Patient.Save", "101", "<r/>"));
             Assert.Equal("-1", Text(unlogged, "log_id"));
-            Assert.StartsWith("disk full; LogError: ", Text(unlogged, "description"));
+            Assert.StartsWith("disk full: free < 1 GB & falling; LogError: ", Text(unlogged, "description"));
         }
     }
 }

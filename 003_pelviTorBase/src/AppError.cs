@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Security;
 using System.Threading.Tasks;
 using Dapper;
 
@@ -66,13 +67,13 @@ namespace pelviTor.Base
                     },
                     commandType: CommandType.StoredProcedure);
                 
-                // Values are inserted without XML escaping, so a description containing '<' or '&'
-                // yields XML that the callers' LoadXml will reject.
+                // The description is XML-escaped, so one containing '<' or '&' still yields XML
+                // that the callers' LoadXml reads.
                 return
                     $"<response xmlns=\"http://www.isalushealthcare.webservices/\">" +
                     $"<error>" +
                     $"<code>{error_code}</code>" +
-                    $"<description>{result.Description}</description>" +
+                    $"<description>{SecurityElement.Escape(result.Description)}</description>" +
                     $"<log_id>{result.LogId}</log_id>" +
                     $"</error>" +
                     $"</response>";
@@ -86,7 +87,7 @@ namespace pelviTor.Base
                     "<response xmlns=\"http://www.isalushealthcare.webservices/\">" +
                     "<error>" +
                     "<code>" + error_code + "</code>" +
-                    "<description>" + error_message + "; LogError: " + ex.Message + "</description>" +
+                    "<description>" + SecurityElement.Escape(error_message + "; LogError: " + ex.Message) + "</description>" +
                     "<log_id>-1</log_id>" +
                     "</error>" +
                     "</response>";
