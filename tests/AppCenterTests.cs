@@ -46,6 +46,9 @@ namespace BackEnd.Tests
             using var key = RSA.Create(2048);
             var request = new CertificateRequest(subject, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             request.CertificateExtensions.Add(new X509KeyUsageExtension(usage, true));
+            var alternativeName = new SubjectAlternativeNameBuilder();
+            alternativeName.AddEmailAddress("signer@example.org");
+            request.CertificateExtensions.Add(alternativeName.Build());
             using var issued = request.Create(ca, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30), RandomNumberGenerator.GetBytes(16));
             using var withKey = issued.CopyWithPrivateKey(key);
             return X509CertificateLoader.LoadPkcs12(withKey.Export(X509ContentType.Pfx), null, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
@@ -109,6 +112,7 @@ namespace BackEnd.Tests
             var listed = (await Get("/UsbCertificateDongle/List/SignatureCertificates")).EnumerateArray().ToList();
             var signing = Assert.Single(listed, c => c.GetProperty("serialNumber").GetString() == dongle.Signing.SerialNumber);
             Assert.True(signing.GetProperty("usage_DigitalSignature").GetBoolean());
+            Assert.Equal("signer@example.org", signing.GetProperty("rfc822Name").GetString());
             Assert.Equal("IGC CA 1", signing.GetProperty("issuer").GetProperty("commonName").GetString());
             Assert.Equal("US", signing.GetProperty("issuer").GetProperty("countryCode").GetString());
             Assert.DoesNotContain(listed, c => c.GetProperty("serialNumber").GetString() == dongle.NotSigning.SerialNumber);

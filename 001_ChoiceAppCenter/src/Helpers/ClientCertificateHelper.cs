@@ -43,10 +43,10 @@ namespace Choice.AppCenter.Helpers
         public static IEnumerable<X509Certificate2> GetAllCerts(StoreLocation storeLocation)
         {
             // Only the personal ("My") store is read.
-            var store = new X509Store(StoreName.My, storeLocation);
+            using var store = new X509Store(StoreName.My, storeLocation);
             try { store.Open(OpenFlags.ReadOnly); }
             catch (Exception e) { throw new UnauthorizedAccessException("Unable to open certificate store: " + e.Message); }
-            // The certificates are returned lazily from the open store.
+            // The certificates are copied out of the store, which is closed on return.
             var certs = store.Certificates.Cast<X509Certificate2>();
             return certs;
         }
