@@ -66,11 +66,9 @@ namespace Choice.AppCenter.Middleware
                 return AuthenticateResult.Fail("Username or Password did not match");
             }
 
-            // The claim types are the standard nameidentifier and name URIs, so
-            // ClaimTypes.NameIdentifier and ClaimTypes.Name lookups find them.
             var claims = new[] {
-                        new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier", user.Id.ToString()),
-                        new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", user.UserNameAndPassword.UserName)
+                        new Claim(ClaimTypes.NameIdentifier, user.Id.ToString()),
+                        new Claim(ClaimTypes.Name, user.UserNameAndPassword.UserName)
                     };
             var identity = new ClaimsIdentity(claims, Scheme.Name);
             var principal = new ClaimsPrincipal(identity);
