@@ -83,8 +83,7 @@ namespace Choice.AppCenter.Controllers
         {
             try
             {
-                var result = SignatureCertData;
-                return Ok(result);
+                return Ok(SignatureCertData);
             }
             catch (Exception ex)
             {

@@ -20,12 +20,10 @@ namespace Choice.AppCenter.Helpers
         public static CertificateData Verify(X509Certificate2 cert)
         {
             // The key is disposed at the end of this method, after the decrypt check has used it.
-            using var rsaKey = PromptForSmartCardForRSAKey(cert); ;
-            bool passwordWasVerified = PromptForPassword(rsaKey);
+            using var rsaKey = PromptForSmartCardForRSAKey(cert);
+            PromptForPassword(rsaKey);
 
-            var test = CertificateData.Map(cert);
-
-            return test;
+            return CertificateData.Map(cert);
         }
 
         public static CertificateData Verify(string thumbprint)
@@ -36,8 +34,7 @@ namespace Choice.AppCenter.Helpers
 
         public static IEnumerable<X509Certificate2> GetAllCerts()
         {
-            var allCerts = GetAllCerts(StoreLocation.CurrentUser);
-            return allCerts;
+            return GetAllCerts(StoreLocation.CurrentUser);
         }
 
         public static IEnumerable<X509Certificate2> GetAllCerts(StoreLocation storeLocation)
@@ -47,8 +44,7 @@ namespace Choice.AppCenter.Helpers
             try { store.Open(OpenFlags.ReadOnly); }
             catch (Exception e) { throw new UnauthorizedAccessException("Unable to open certificate store: " + e.Message); }
             // The certificates are copied out of the store, which is closed on return.
-            var certs = store.Certificates.Cast<X509Certificate2>();
-            return certs;
+            return store.Certificates;
         }
 
         public static X509Certificate2 GetCertificateWithRSASupport(string thumbprint)
@@ -90,8 +86,7 @@ namespace Choice.AppCenter.Helpers
         public static byte[] SHA1Hash(string dataToSign, X509Certificate2 cert)
         {
             var sha1 = SHA1.Create();
-            var hashBytes = sha1.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(dataToSign));
-            return hashBytes;
+            return sha1.ComputeHash(System.Text.Encoding.ASCII.GetBytes(dataToSign));
         }
 
         /// <summary>

@@ -24,8 +24,8 @@ namespace Choice.AppCenter.Models {
 		public static CertificateData Map(X509Certificate2 cert) => new CertificateData(
 			subjectCommonName: cert.GetNameInfo( X509NameType.SimpleName, false ) ,
 			rfc822Name: cert.GetNameInfo( X509NameType.EmailName, false ) ,
-			usage_DigitalSignature: ( cert.Extensions.Cast<X509Extension>()
-				.SingleOrDefault( ext => $"2.5.29.15" == ext.Oid?.Value ) as X509KeyUsageExtension )
+			usage_DigitalSignature: ( cert.Extensions
+				.SingleOrDefault( ext => "2.5.29.15" == ext.Oid?.Value ) as X509KeyUsageExtension )
 				?.KeyUsages.HasFlag( X509KeyUsageFlags.DigitalSignature ) ,
 			issuer: IssuerNameRecord.Parse( cert ) ,
 			notBefore: cert.NotBefore ,

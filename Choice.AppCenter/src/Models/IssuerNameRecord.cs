@@ -15,10 +15,10 @@ namespace Choice.AppCenter.Models {
 		/// </summary>
 		public static IssuerNameRecord Parse(X509Certificate2 cert) => 
 			new IssuerNameRecord( 
-					 CommonName: Field( cert , $"2.5.4.3" ) ,
-					 Organization: Field( cert , $"2.5.4.10" ) ,
-					 OrganizationUnit: Field( cert , $"2.5.4.11" ) ,
-					 CountryCode: Field( cert , $"2.5.4.6" )
+					 CommonName: Field( cert , "2.5.4.3" ) ,
+					 Organization: Field( cert , "2.5.4.10" ) ,
+					 OrganizationUnit: Field( cert , "2.5.4.11" ) ,
+					 CountryCode: Field( cert , "2.5.4.6" )
 			);
 
 		static string Field(X509Certificate2 cert, string oid) =>
