@@ -15,6 +15,6 @@ namespace Choice.AppCenter.Services
         /// <summary>
         /// Takes a message for a notification, separate from the persistent status text.
         /// </summary>
-        void ShowNotification(string statusMessage);
+        void ShowNotification(string notificationMessage);
     }
 }

@@ -16,9 +16,9 @@ namespace Choice.AppCenter.Services
             _notifyIcon.Text = statusMessage;
         }
 
-        public void ShowNotification(string statusMessage)
+        public void ShowNotification(string notificationMessage)
         {
-            _notifyIcon.ShowBalloonTip(3000, "UsbCertificateDongle", statusMessage, ToolTipIcon.Info);
+            _notifyIcon.ShowBalloonTip(3000, "UsbCertificateDongle", notificationMessage, ToolTipIcon.Info);
         }
 
         public void Dispose()
