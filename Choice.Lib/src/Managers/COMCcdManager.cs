@@ -106,7 +106,7 @@ namespace Choice.Lib.Managers
             RequestValidationResult validationResult = await this.requestValidationManager.ValidateGuid(false, true, "Unknown");
             if (!validationResult.Success)
             {
-                return rc(-1, "GUID Validation Failed");
+                return ValidationErrorScript(-1, "GUID Validation Failed");
             }
 
             try
@@ -134,11 +134,11 @@ namespace Choice.Lib.Managers
             catch (Exception ex)
             {
                 this.logger.LogError(ex, ex.Message);
-                return rc(-1, ex.Message);
+                return ValidationErrorScript(-1, ex.Message);
             }
         }
 
-        internal static string rc(int errorNo, string errorDesc)
+        internal static string ValidationErrorScript(int errorNo, string errorDesc)
         {
             string jsonError = string.Format("{{error_number:'{0}', error_message:'{1}'}}", errorNo, JavaScriptEncoder.Default.Encode(errorDesc));
             return string.Join(Environment.NewLine, "<script>", "parent.fnProcessingEnd();", "parent.load_validation_json(" + jsonError + ");", "</script>");

@@ -73,7 +73,7 @@ namespace Choice.Lib.Managers {
                 // The save always runs against the global connection, not a per-company one;
                 // server and company go to the procedure as parameters instead.
                 using (var cn = new SqlConnection(this.choiceConfiguration.GlobalConnectionString)) {
-                    var s = await cn.QuerySingleAsync<SaveDecodeSetup>(
+                    var savedTemplate = await cn.QuerySingleAsync<SaveDecodeSetup>(
                         "sp_savedata_emr_decode",
                         new { 
                             decode_template_id = templateId,
@@ -91,7 +91,7 @@ namespace Choice.Lib.Managers {
                     // string in the reply; a null id becomes an empty string.
                     return @"
                         <script>
-                            parent.template_saved(1, '"+JavaScriptEncoder.Default.Encode(Convert.ToString(s.DecodeTemplateId) ?? string.Empty)+@"');
+                            parent.template_saved(1, '"+JavaScriptEncoder.Default.Encode(Convert.ToString(savedTemplate.DecodeTemplateId) ?? string.Empty)+@"');
                             parent.fnProcessingEnd();
                         </script>";
                 }
