@@ -28,32 +28,30 @@ namespace Choice.Lib.Managers {
             _choiceConfiguration = choiceConfiguration ?? throw new ArgumentNullException(nameof(choiceConfiguration));
         }
 
-        public async Task<Choice.Lib.Models.Response> AddResource(AddResourceRequest request, string server, string company) {
+        public async Task<Response> AddResource(AddResourceRequest request, string server, string company) {
             // The connection string is picked per server and company, so each call writes to that
             // company's database.
             using (IDbConnection cn = this._dbConnectionFactory.GetDbConnection(this._choiceConfiguration.GetCompanyConnectionString(server, company))) {
                 try {
-                    var csv = LocationManager.ResourceListToParameter(request.ResourceList);
-                    var start_time = request.StartTime;
-                    var end_time = request.EndTime;
+                    var csv = ResourceListToParameter(request.ResourceList);
                     var parameters = new {
                         location_eid = request.LocationEid, 
                         schedule_date = request.ScheduleDate, 
                         resource_csv_list = csv,
-                        start_time,
-                        end_time
+                        start_time = request.StartTime,
+                        end_time = request.EndTime
                     };
 
                     // The result is the affected-row count from the procedure, passed back to the
                     // caller as text.
                     int result = await cn.ExecuteAsync("isp_location_add_resource", parameters, null, null, CommandType.StoredProcedure);
-                    return new Choice.Lib.Models.Response(true, result.ToString(), ResponseStatus.Ok, AddResourceWebServiceMethod, false, null);
+                    return new Response(true, result.ToString(), ResponseStatus.Ok, AddResourceWebServiceMethod, false, null);
                 }
                 catch (Exception e) {
                     // Failures are returned, not thrown: the response is marked as an exception
                     // and carries the message and the exception itself.
                     this._logger.LogError(e, nameof(LocationManager));
-                    return new Choice.Lib.Models.Response(false, e.Message, ResponseStatus.Exception, AddResourceWebServiceMethod, true, e);
+                    return new Response(false, e.Message, ResponseStatus.Exception, AddResourceWebServiceMethod, true, e);
                 }
             }
         }
