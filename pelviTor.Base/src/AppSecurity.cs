@@ -50,12 +50,11 @@ namespace pelviTor.Base
             }
             catch (Exception ex)
             {
-                var appLibResult = new T
+                return new T
                 {
                     ErrorCode = errorCode, 
                     ErrorMessage = ex.Message
                 };
-                return appLibResult;
             }
         }
 

@@ -51,8 +51,7 @@ namespace pelviTor.Base
             using (var sReader = new StringReader(input))
             using (var xReader = new XmlTextReader(sReader) { XmlResolver = null })
             {
-                var sqlXml = new SqlXml(xReader);
-                return sqlXml;
+                return new SqlXml(xReader);
             }
         }
     }
