@@ -66,8 +66,7 @@ namespace Choice.AppCenter.Helpers
         private static string IssuerCommonName(X509Certificate2 cert)
         {
             var asnd = new AsnEncodedData("CN", cert.IssuerName.RawData);
-            var commonName = asnd.Format(false);
-            return commonName;
+            return asnd.Format(false);
         }
 
         public static RSA PromptForSmartCardForRSAKey(X509Certificate2 cert)
@@ -85,8 +84,7 @@ namespace Choice.AppCenter.Helpers
         /// </summary>
         public static byte[] SHA1Hash(string dataToSign, X509Certificate2 cert)
         {
-            var sha1 = SHA1.Create();
-            return sha1.ComputeHash(System.Text.Encoding.ASCII.GetBytes(dataToSign));
+            return SHA1.Create().ComputeHash(System.Text.Encoding.ASCII.GetBytes(dataToSign));
         }
 
         /// <summary>
@@ -95,8 +93,6 @@ namespace Choice.AppCenter.Helpers
         /// </summary>
         public static byte[] SignWithHash(byte[] hashedData, X509Certificate2 cert)
         {
-            var hashAlgorithm = HashAlgorithmName.SHA1;
-
             RSA key = null;
             try
             {
@@ -112,7 +108,7 @@ namespace Choice.AppCenter.Helpers
 
             try
             {
-                return key.SignHash(hashedData, hashAlgorithm, RSASignaturePadding.Pkcs1);
+                return key.SignHash(hashedData, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
             }
             catch (Exception ex)
             {

@@ -51,9 +51,7 @@ namespace Choice.AppCenter.Middleware
             {
                 // Any parse error, such as invalid Base64 or a decoded value with no colon, is
                 // caught below and becomes a failed result carrying the exception message.
-                UserNameAndPassword parsedUserNameAndPassword = ParseAuthorizationHeader();
-                user = _userService.Authenticate(parsedUserNameAndPassword);
-
+                user = _userService.Authenticate(ParseAuthorizationHeader());
             }
             catch (Exception ex)
             {

@@ -29,9 +29,8 @@ namespace pelviTor.Base.Helpers
         public static string GetAuthHeaderFromUsernamePassword(string usernamePassword)
         {
             var toEncodeAsBytes = Encoding.GetEncoding("iso-8859-1").GetBytes(usernamePassword);
-            var returnValue = Convert.ToBase64String(toEncodeAsBytes);
 
-            return "Basic " + returnValue;
+            return "Basic " + Convert.ToBase64String(toEncodeAsBytes);
         }
     }
 }
