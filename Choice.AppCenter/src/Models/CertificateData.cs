@@ -36,13 +36,13 @@ namespace Choice.AppCenter.Models {
 			archived: cert.Archived ,
 			isVerified: cert.Verify() );
 
-		public static string Issuer_IdentTrust = "IGC CA 1";
+		public static string Issuer_IdenTrust = "IGC CA 1";
 
 		/// <summary>
 		/// Exact, case-sensitive match on the issuer CN. Excluded from JSON, unlike Expired.
 		/// </summary>
 		[JsonIgnore]
-		public bool IssuedByIdenTrust => issuer.CommonName == Issuer_IdentTrust;
+		public bool IssuedByIdenTrust => issuer.CommonName == Issuer_IdenTrust;
 
 		/// <summary>
 		/// Also true when the certificate is not yet valid, not only after notAfter.
