@@ -16,8 +16,8 @@ namespace Choice.AppCenter.Helpers
             AssemblyInformationalVersionAttribute attribute = assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>();
             if (attribute?.InformationalVersion != null)
             {
-                String value = attribute.InformationalVersion;
-                Int32 index = value.IndexOf("+build");
+                string value = attribute.InformationalVersion;
+                int index = value.IndexOf("+build");
                 // index > 0 also rejects a marker at position 0, where no version precedes it.
                 if (index > 0)
                 {
